@@ -299,7 +299,8 @@ namespace SoftwareBox {
 				reader.Close();
 				file.Close();
 				PrepareMaterials();
-				// CreateScene adds a new viewport to workPanel without removing the previous one.
+				// Takes the previous viewport out of the panel before CreateScene adds a new one.
+				workPanel.Children.Remove(mainViewport);
 				CreateScene();
 				// Keeps the properties window controls in step with the values just loaded.
 				if (PropDlg != null) {
