@@ -185,13 +185,16 @@ namespace SoftwareBox {
 		}
 
 		/// <summary>
-		/// Creates the properties window once and reuses it; each call moves it to sit flush
-		/// against the right edge of the main window.
+		/// Creates the properties window when none is open and reuses it; each call moves it to sit
+		/// flush against the right edge of the main window.
 		/// </summary>
 		private void MakeActivateProperties() {
 			if (PropDlg == null) {
 				PropDlg = new Window3();
 				PropDlg.parentWindow = this;
+				// A window closed from its title bar cannot be shown again, so the next call makes
+				// a new one.
+				PropDlg.Closed += (s, e) => PropDlg = null;
 			}
 			PropDlg.Left = this.Width + this.Left;
 			PropDlg.Top = this.Top;
@@ -622,6 +625,8 @@ namespace SoftwareBox {
 			double oldheight = mainWindow.Height;
 			mainWindow.Width = ImgWidth;
 			mainWindow.Height = ImgHeight;
+			// Lay out at the new size before rendering
+			mainWindow.UpdateLayout();
 
 			Size size = new Size(mainWindow.Width, mainWindow.Height);
 

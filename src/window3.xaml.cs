@@ -60,7 +60,9 @@ namespace SoftwareBox
             // writes back and redraws. The final RefreshScene still redraws when no control
             // changed value.
             parentWindow.ResetScene();
+            parentWindow.PrepareMaterials();
             InitUI();
+            RefreshUIImages();
             parentWindow.RefreshScene();
         }
 
