@@ -227,74 +227,51 @@ namespace SoftwareBox {
 				// throws and leaves the file open.
 				while (reader.Read()) {
 					if (reader.Name == "angleOfRotation") {
-						double angleOfRotation = reader.ReadElementContentAsDouble();
-						this.angleOfRotation = angleOfRotation;
+						angleOfRotation = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "viewDistance") {
-						double viewDistance = reader.ReadElementContentAsDouble();
-						this.viewDistance = viewDistance;
+						viewDistance = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "viewHorizontalShift") {
-						double viewHorizontalShift = reader.ReadElementContentAsDouble();
-						this.viewHorizontalShift = viewHorizontalShift;
+						viewHorizontalShift = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "viewHeight") {
-						double viewHeight = reader.ReadElementContentAsDouble();
-						this.viewHeight = viewHeight;
+						viewHeight = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "scaleX") {
-						double scaleX = reader.ReadElementContentAsDouble();
-						this.scaleX = scaleX;
+						scaleX = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "scaleY") {
-						double scaleY = reader.ReadElementContentAsDouble();
-						this.scaleY = scaleY;
+						scaleY = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "scaleZ") {
-						double scaleZ = reader.ReadElementContentAsDouble();
-						this.scaleZ = scaleZ;
+						scaleZ = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "imgFront") {
-						string imgFront = reader.ReadElementContentAsString();
-						this.imgFront = imgFront;
+						imgFront = reader.ReadElementContentAsString();
 					} else if (reader.Name == "imgSide") {
-						string imgSide = reader.ReadElementContentAsString();
-						this.imgSide = imgSide;
+						imgSide = reader.ReadElementContentAsString();
 					} else if (reader.Name == "imgTop") {
-						string imgTop = reader.ReadElementContentAsString();
-						this.imgTop = imgTop;
+						imgTop = reader.ReadElementContentAsString();
 					} else if (reader.Name == "ptLight1PosX") {
-						double ptLight1PosX = reader.ReadElementContentAsDouble();
-						this.ptLight1PosX = ptLight1PosX;
+						ptLight1PosX = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight1PosY") {
-						double ptLight1PosY = reader.ReadElementContentAsDouble();
-						this.ptLight1PosY = ptLight1PosY;
+						ptLight1PosY = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight1PosZ") {
-						double ptLight1PosZ = reader.ReadElementContentAsDouble();
-						this.ptLight1PosZ = ptLight1PosZ;
+						ptLight1PosZ = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight2PosX") {
-						double ptLight2PosX = reader.ReadElementContentAsDouble();
-						this.ptLight2PosX = ptLight2PosX;
+						ptLight2PosX = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight2PosY") {
-						double ptLight2PosY = reader.ReadElementContentAsDouble();
-						this.ptLight2PosY = ptLight2PosY;
+						ptLight2PosY = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight2PosZ") {
-						double ptLight2PosZ = reader.ReadElementContentAsDouble();
-						this.ptLight2PosZ = ptLight2PosZ;
+						ptLight2PosZ = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight3PosX") {
-						double ptLight3PosX = reader.ReadElementContentAsDouble();
-						this.ptLight3PosX = ptLight3PosX;
+						ptLight3PosX = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight3PosY") {
-						double ptLight3PosY = reader.ReadElementContentAsDouble();
-						this.ptLight3PosY = ptLight3PosY;
+						ptLight3PosY = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight3PosZ") {
-						double ptLight3PosZ = reader.ReadElementContentAsDouble();
-						this.ptLight3PosZ = ptLight3PosZ;
+						ptLight3PosZ = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight1Att") {
-						double ptLight1Att = reader.ReadElementContentAsDouble();
-						this.ptLight1Att = ptLight1Att;
+						ptLight1Att = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight2Att") {
-						double ptLight2Att = reader.ReadElementContentAsDouble();
-						this.ptLight2Att = ptLight2Att;
+						ptLight2Att = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "ptLight3Att") {
-						double ptLight3Att = reader.ReadElementContentAsDouble();
-						this.ptLight3Att = ptLight3Att;
+						ptLight3Att = reader.ReadElementContentAsDouble();
 					} else if (reader.Name == "includeShadows") {
-						bool includeShadows = reader.ReadElementContentAsBoolean();
-						this.includeShadows = includeShadows;
+						includeShadows = reader.ReadElementContentAsBoolean();
 					}
 				}
 				// Only materials and scene are rebuilt; the geometries from the last NewProject
@@ -327,16 +304,14 @@ namespace SoftwareBox {
 		/// checks.
 		/// </summary>
 		private void SaveFile(object sender, RoutedEventArgs args) {
-			String filename = "";
 			FileDialog fdlg = new SaveFileDialog();
 			fdlg.Filter = "Ixberio Software Box Project Files (*.boxprj)|*.boxprj";
 			bool? result = fdlg.ShowDialog();
 			if (result == true) {
-				filename = fdlg.FileName;
-				string outfname = filename;
+				string filename = fdlg.FileName;
 				// FileMode.Create truncates an existing file, so saving over a project replaces it
 				// entirely.
-				FileStream file = File.Open(outfname, FileMode.Create);
+				FileStream file = File.Open(filename, FileMode.Create);
 				XmlWriter writer = XmlWriter.Create(file);
 				writer.WriteWhitespace(Environment.NewLine);
 				writer.WriteStartElement("IxberioSoftwareBox");
@@ -461,7 +436,7 @@ namespace SoftwareBox {
 			string extension = "png";
 			int i = 0;
 			FileDialog fdlg = new SaveFileDialog();
-			fdlg.Filter = fdlg.Filter = "PNG Files (*.png)|*.png|JPEG Files (*.jpg)|*.jpg|TIFF Files (*.tif)|*.tif|GIF Files (*.gif)|*.gif|BMP Files (*.bmp)|*.bmp";
+			fdlg.Filter = "PNG Files (*.png)|*.png|JPEG Files (*.jpg)|*.jpg|TIFF Files (*.tif)|*.tif|GIF Files (*.gif)|*.gif|BMP Files (*.bmp)|*.bmp";
 
 			bool? result = fdlg.ShowDialog();
 			if (result == true) {
@@ -470,7 +445,6 @@ namespace SoftwareBox {
 				// JPEG, 3 TIFF, 4 GIF, 5 BMP. Reordering the filter means renumbering these
 				// branches.
 				i = fdlg.FilterIndex;
-				extension = Path.GetExtension(filename);
 				if (i == 1) {
 					extension = Path.GetExtension(filename);
 					extension = extension.ToLower();
@@ -479,8 +453,7 @@ namespace SoftwareBox {
 					if (extension != ".png") {
 						filename += ".png";
 					}
-					string outfname = filename;
-					FileStream outstream = File.Create(outfname);
+					FileStream outstream = File.Create(filename);
 					PngBitmapEncoder encoder = new PngBitmapEncoder();
 					encoder.Frames.Add(BitmapFrame.Create(GetRenderImage()));
 					encoder.Save(outstream);
@@ -491,8 +464,7 @@ namespace SoftwareBox {
 					if (extension != ".jpg") {
 						filename += ".jpg";
 					}
-					string outfname = filename;
-					FileStream outstream = File.Create(outfname);
+					FileStream outstream = File.Create(filename);
 					JpegBitmapEncoder encoder = new JpegBitmapEncoder();
 					// JPEG quality on the encoder's 1 to 100 scale.
 					encoder.QualityLevel = 90;
@@ -505,8 +477,7 @@ namespace SoftwareBox {
 					if (extension != ".tif") {
 						filename += ".tif";
 					}
-					string outfname = filename;
-					FileStream outstream = File.Create(outfname);
+					FileStream outstream = File.Create(filename);
 					TiffBitmapEncoder encoder = new TiffBitmapEncoder();
 					// Zip compression keeps TIFF output lossless.
 					encoder.Compression = TiffCompressOption.Zip;
@@ -519,8 +490,7 @@ namespace SoftwareBox {
 					if (extension != ".gif") {
 						filename += ".gif";
 					}
-					string outfname = filename;
-					FileStream outstream = File.Create(outfname);
+					FileStream outstream = File.Create(filename);
 					GifBitmapEncoder encoder = new GifBitmapEncoder();
 					encoder.Frames.Add(BitmapFrame.Create(GetRenderImage()));
 					encoder.Save(outstream);
@@ -531,8 +501,7 @@ namespace SoftwareBox {
 					if (extension != ".bmp") {
 						filename += ".bmp";
 					}
-					string outfname = filename;
-					FileStream outstream = File.Create(outfname);
+					FileStream outstream = File.Create(filename);
 					BmpBitmapEncoder encoder = new BmpBitmapEncoder();
 					encoder.Frames.Add(BitmapFrame.Create(GetRenderImage()));
 					encoder.Save(outstream);
@@ -547,8 +516,7 @@ namespace SoftwareBox {
 		/// </summary>
 		private void WindowLoaded(object sender, EventArgs e) {
 			// Get current directory
-			string mydir = Assembly.GetExecutingAssembly().Location;
-			startfolder = Path.GetDirectoryName(mydir);
+			startfolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			NewProject();
 		}
 
@@ -637,10 +605,9 @@ namespace SoftwareBox {
 			// create the visual to render
 			DrawingVisual dv = new DrawingVisual();
 			DrawingContext dvContext = dv.RenderOpen();
-			var brush = mainWindow.Background;
 			// Fills the bitmap with the window background first so the image behind the box is
 			// that background rather than transparent.
-			dvContext.DrawRectangle(brush, null, new Rect(new Point(0, 0), new Size(size.Width, size.Height)));
+			dvContext.DrawRectangle(mainWindow.Background, null, new Rect(new Point(0, 0), new Size(size.Width, size.Height)));
 			dvContext.Close();
 			bmp.Render(dv);
 
@@ -802,26 +769,22 @@ namespace SoftwareBox {
 				Uri uri = new Uri(fileName, UriKind.RelativeOrAbsolute);
 				var decoder = new BmpBitmapDecoder(uri, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
 				// Only the first frame is used, so an animated GIF shows its first image.
-				var bitmapSource = decoder.Frames[0];
-				imgsrc = bitmapSource;
+				imgsrc = decoder.Frames[0];
 			} else if (Path.GetExtension(fileName).ToLower().Equals(".jpg")) {
 				// Jpeg
 				Uri uri = new Uri(fileName, UriKind.RelativeOrAbsolute);
 				var decoder = new JpegBitmapDecoder(uri, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-				var bitmapSource = decoder.Frames[0];
-				imgsrc = bitmapSource;
+				imgsrc = decoder.Frames[0];
 			} else if (Path.GetExtension(fileName).ToLower().Equals(".gif")) {
 				// Gif
 				Uri uri = new Uri(fileName, UriKind.RelativeOrAbsolute);
 				var decoder = new GifBitmapDecoder(uri, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-				var bitmapSource = decoder.Frames[0];
-				imgsrc = bitmapSource;
+				imgsrc = decoder.Frames[0];
 			} else if (Path.GetExtension(fileName).ToLower().Equals(".png")) {
 				// Png
 				Uri uri = new Uri(fileName, UriKind.RelativeOrAbsolute);
 				var decoder = new PngBitmapDecoder(uri, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-				var bitmapSource = decoder.Frames[0];
-				imgsrc = bitmapSource;
+				imgsrc = decoder.Frames[0];
 			}
 			return imgsrc;
 		}

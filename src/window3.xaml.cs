@@ -16,7 +16,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.IO;
 using Microsoft.Win32;
-using System.Runtime.CompilerServices;
 
 namespace SoftwareBox
 {
@@ -210,8 +209,7 @@ namespace SoftwareBox
             string imgStr = RetrieveImageString();
             if (imgStr != "")
             {
-                ImageSource src = null;
-                src = Window1.RetreiveImageSource(imgStr);
+                ImageSource src = Window1.RetreiveImageSource(imgStr);
                 // A null source means the chosen file could not be loaded, and the scene keeps its
                 // previous images.
                 if (src != null)
